@@ -1661,3 +1661,24 @@ internal class Module1
 
     #endregion
 }
+
+/// <summary>
+/// The state that the functions of <see cref="Module1"/> share between the host's calls.
+/// </summary>
+internal static class Globals
+{
+    /// <summary>
+    /// The portal client of the last login.
+    /// </summary>
+    internal static WeldeRia.MK.Portal.PortalApi Instance;
+
+    /// <summary>
+    /// The exception of the last call that failed, other than a web exception.
+    /// </summary>
+    internal static Exception lastException;
+
+    /// <summary>
+    /// The web exception of the last call that the portal refused or did not answer.
+    /// </summary>
+    internal static WebException lastWebException;
+}
