@@ -23,10 +23,17 @@ internal static class Program
             Report("LoginWithUserName", Module1.LoginWithUserName(1, userName, password, &result));
             Console.WriteLine("  result: " + result);
         }
+        if (result != 1)
+        {
+            return 1;
+        }
         string entriesFile = Path.GetTempFileName();
         fixed (sbyte* fileName = CString(entriesFile), from = CString(args[2]), to = CString(args[3]))
         {
-            Report("GetLedgerEntries", Module1.GetLedgerEntries(fileName, from, to));
+            if (Report("GetLedgerEntries", Module1.GetLedgerEntries(fileName, from, to)) != 0)
+            {
+                return 1;
+            }
         }
         string entries = File.ReadAllText(entriesFile);
         Console.WriteLine("  " + entries);
@@ -48,9 +55,9 @@ internal static class Program
     }
 
     /// <summary>
-    /// Prints a return code, and after a 4 the message of GetLastWebException.
+    /// Prints a return code, and after a 4 the message of GetLastWebException; returns the code.
     /// </summary>
-    private static unsafe void Report(string function, int code)
+    private static unsafe int Report(string function, int code)
     {
         Console.WriteLine(function + ": " + code);
         if (code == 4)
@@ -62,6 +69,7 @@ internal static class Program
                 Console.WriteLine("  " + new string(messageBuffer).TrimEnd());
             }
         }
+        return code;
     }
 
     /// <summary>
