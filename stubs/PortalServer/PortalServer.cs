@@ -124,7 +124,7 @@ namespace Stubs
                 string path = request.Url.AbsolutePath.Substring(basePath.Length).Trim('/');
                 status = Route(request, path.Split('/'), body.ToArray());
             }
-            catch (Exception ex) when (ex is JsonException || ex is FormatException || ex is InvalidCastException)
+            catch (Exception)
             {
                 status = 400;
             }
