@@ -47,6 +47,9 @@ public unsafe class ModuleTests : IDisposable
         Directory.Delete(folder, true);
     }
 
+    /// <summary>
+    /// A wrong password is refused, a login and logout succeed, and a call after the logout is a 401.
+    /// </summary>
     [Fact]
     public void SignInAndOut()
     {
@@ -63,6 +66,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Contains("401", LastWebException());
     }
 
+    /// <summary>
+    /// The licence-signed logins answer 8: no licence passes.
+    /// </summary>
     [Fact]
     public void LicenceSignedLoginsArePaymentRequired()
     {
@@ -71,6 +77,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Equal(8, Module1.LoginWithDataSharingKey(1, C("1234563218"), C("klucz"), C("1234563218"), C("podpis"), &result));
     }
 
+    /// <summary>
+    /// GetLastException and GetLastWebException hand back what the last call failed with.
+    /// </summary>
     [Fact]
     public void ErrorsAreReported()
     {
@@ -87,6 +96,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Equal(1, Module1.GetLastWebExceptionStatusCode(&result));
     }
 
+    /// <summary>
+    /// An upload hands back the SHA-256 of the file, and a download of it writes the same bytes.
+    /// </summary>
     [Fact]
     public void BinaryData()
     {
@@ -101,6 +113,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Equal(File.ReadAllBytes(upload), File.ReadAllBytes(download));
     }
 
+    /// <summary>
+    /// The entries of a range, and one entry, are written to files.
+    /// </summary>
     [Fact]
     public void LedgerEntries()
     {
@@ -113,6 +128,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Equal("2026-02-03", (string)JObject.Parse(File.ReadAllText(entry))["date"]);
     }
 
+    /// <summary>
+    /// A patch is held; an unknown entry answers 3, a removed one 9.
+    /// </summary>
     [Fact]
     public void PatchLedgerEntry()
     {
@@ -122,6 +140,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Equal(9, Module1.PatchLedgerEntry(C("LE-2026-0003"), C("{}")));
     }
 
+    /// <summary>
+    /// Binary data added to or put on an entry shows in the entry.
+    /// </summary>
     [Fact]
     public void LedgerEntryBinaryData()
     {
@@ -139,6 +160,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Equal(Sha256(scan), (string)file["hash"]);
     }
 
+    /// <summary>
+    /// The documents of a range are written, and a patch is held or answers 3.
+    /// </summary>
     [Fact]
     public void Documents()
     {
@@ -150,6 +174,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Equal(3, Module1.PatchDocument(C("DOC-9999"), C("{}")));
     }
 
+    /// <summary>
+    /// A result is held with its value in złoty and its file, and a month is emptied.
+    /// </summary>
     [Fact]
     public void LedgerResults()
     {
@@ -164,6 +191,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Empty(portal.Data["ledger-results"]["2026/1"]);
     }
 
+    /// <summary>
+    /// The yearly records take a patch for 2026 and answer 3 for a year without one.
+    /// </summary>
     [Fact]
     public void YearlyRecords()
     {
@@ -179,6 +209,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Equal(3, Module1.PatchNaturalPersonSocialInsurance(2025, C("{}")));
     }
 
+    /// <summary>
+    /// Accounts are listed, added once, patched and deleted once.
+    /// </summary>
     [Fact]
     public void LedgerAccounts()
     {
@@ -196,6 +229,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Equal(3, Module1.DeleteLedgerAccount(2026, 400));
     }
 
+    /// <summary>
+    /// The archive is missing, checked in, checked out, then locked for another user.
+    /// </summary>
     [Fact]
     public void CompanyArchive()
     {
@@ -214,6 +250,9 @@ public unsafe class ModuleTests : IDisposable
         Assert.Equal(6, Module1.CompanyArchiveCheckout(C(archive)));
     }
 
+    /// <summary>
+    /// A backup is held with its email and phone.
+    /// </summary>
     [Fact]
     public void BackupArchive()
     {
