@@ -121,8 +121,7 @@ namespace Stubs
             int status;
             try
             {
-                string path = request.Url.AbsolutePath.Substring(basePath.Length).Trim('/');
-                status = Route(request, path.Split('/'), body.ToArray());
+                status = Route(request, request.Url.AbsolutePath.Substring(basePath.Length).Trim('/'), body.ToArray());
             }
             catch (Exception)
             {
@@ -148,10 +147,10 @@ namespace Stubs
         /// <summary>
         /// Does what the request asks and returns its status.
         /// </summary>
-        private int Route(HttpListenerRequest request, string[] parts, byte[] body)
+        private int Route(HttpListenerRequest request, string path, byte[] body)
         {
             string method = request.HttpMethod;
-            string path = string.Join("/", parts);
+            string[] parts = path.Split('/');
             if (method == "POST" && path == "login")
             {
                 JObject login = ReadJson(body);
@@ -169,7 +168,8 @@ namespace Stubs
                 return 402;
             }
             string authorization = request.Headers["Authorization"] ?? "";
-            if (!authorization.StartsWith("Bearer ") || !tokens.TryGetValue(authorization.Substring(7), out string userName))
+            string bearer = authorization.StartsWith("Bearer ") ? authorization.Substring(7) : "";
+            if (!tokens.TryGetValue(bearer, out string userName))
             {
                 return 401;
             }
@@ -177,7 +177,7 @@ namespace Stubs
             switch (call)
             {
                 case "DELETE login/0":
-                    tokens.Remove(authorization.Substring(7));
+                    tokens.Remove(bearer);
                     return 204;
                 case "POST binary-data/0":
                     answer = held = new JObject { ["hash"] = Store(body) };
@@ -277,26 +277,22 @@ namespace Stubs
         {
             var archive = Data["company-archive"] as JObject;
             string holder = (string)archive?["lockedBy"];
+            if (method == "POST" && (parts[1] != "checkout" || archive == null))
+            {
+                return 404;
+            }
+            if (holder != null && holder != userName)
+            {
+                return 423;
+            }
             if (method == "POST")
             {
-                if (parts[1] != "checkout" || archive == null)
-                {
-                    return 404;
-                }
-                if (holder != null && holder != userName)
-                {
-                    return 423;
-                }
                 archive["lockedBy"] = userName;
                 held = archive;
                 answer = Convert.FromBase64String((string)Data["binary-data"][(string)archive["hash"]]);
                 return 200;
             }
             JObject checkin = ReadJson(body);
-            if (holder != null && holder != userName)
-            {
-                return 423;
-            }
             if (Data["binary-data"][(string)checkin["hash"]] == null)
             {
                 return 404;
