@@ -161,7 +161,7 @@ internal class Module1
     /// </param>
     internal static unsafe void ExportAmount(float value, int* valueDestination)
     {
-        *valueDestination = (int)(value * 100.0 + 0.5);
+        *valueDestination = (int)Math.Round(value * 100.0, MidpointRounding.AwayFromZero);
     }
 
     /// <summary>
@@ -175,7 +175,7 @@ internal class Module1
     /// </param>
     internal static unsafe void ExportAmount(decimal value, int* valueDestination)
     {
-        *valueDestination = (int)((float)value * 100.0 + 0.5);
+        *valueDestination = (int)Math.Round(value * 100m, MidpointRounding.AwayFromZero);
     }
 
     #endregion

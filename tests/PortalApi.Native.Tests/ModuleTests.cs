@@ -266,6 +266,21 @@ public unsafe class ModuleTests : IDisposable
     }
 
     /// <summary>
+    /// Amounts are exported in cents, a large one exactly and a negative one rounded to the nearest cent.
+    /// </summary>
+    [Fact]
+    public void AmountsAreExportedInCents()
+    {
+        int cents = 0;
+        Module1.ExportAmount(999999.99m, &cents);
+        Assert.Equal(99999999, cents);
+        Module1.ExportAmount(-1.234m, &cents);
+        Assert.Equal(-123, cents);
+        Module1.ExportAmount(-1.234f, &cents);
+        Assert.Equal(-123, cents);
+    }
+
+    /// <summary>
     /// Signs in to the test portal as the host does and returns the result.
     /// </summary>
     private static int Login(string userName, string password)
