@@ -13,27 +13,27 @@ internal class Module1
     #region strcpy_s
 
     /// <summary>
-    /// The str cpy_s.
+    /// The strcpy_s.
     /// </summary>
-    /// <param name="p0">
+    /// <param name="destination">
     /// The destination.
     /// </param>
-    /// <param name="p1">
+    /// <param name="destinationSize">
     /// The destination size.
     /// </param>
-    /// <param name="p2">
+    /// <param name="source">
     /// The source.
     /// </param>
     /// <returns>
-    /// The str cpy_s.
+    /// The strcpy_s.
     /// </returns>
     [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int strcpy_s(
-        sbyte* p0,
-        uint p1,
-        sbyte* p2);
+        sbyte* destination,
+        uint destinationSize,
+        sbyte* source);
 
     #endregion
 
@@ -42,30 +42,29 @@ internal class Module1
     /// <summary>
     /// The export string.
     /// </summary>
-    /// <param name="string">
+    /// <param name="value">
     /// The string.
     /// </param>
     /// <param name="stringDestination">
     /// The string destination.
     /// </param>
-    internal static unsafe void ExportString(string @string, sbyte* stringDestination)
+    internal static unsafe void ExportString(string value, sbyte* stringDestination)
     {
-        if (string.IsNullOrEmpty(@string))
+        if (string.IsNullOrEmpty(value))
         {
             return;
         }
         try
         {
-            IntPtr importStringNative = Marshal.StringToHGlobalAnsi(@string);
+            IntPtr importStringNative = Marshal.StringToHGlobalAnsi(value);
             try
             {
                 sbyte* dest = stringDestination;
                 while (*dest != 0)
                 {
-                    dest = (dest + 1);
+                    dest++;
                 }
-                int destSize = (int)(dest - stringDestination);
-                strcpy_s(stringDestination, (uint)destSize, (sbyte*)(void*)importStringNative);
+                strcpy_s(stringDestination, (uint)(dest - stringDestination), (sbyte*)importStringNative);
             }
             finally
             {
@@ -80,7 +79,7 @@ internal class Module1
     /// <summary>
     /// The export string.
     /// </summary>
-    /// <param name="string">
+    /// <param name="value">
     /// The string.
     /// </param>
     /// <param name="stringDestination">
@@ -89,28 +88,27 @@ internal class Module1
     /// <param name="maxLength">
     /// The max length.
     /// </param>
-    internal static unsafe void ExportString(string @string, sbyte* stringDestination, int maxLength)
+    internal static unsafe void ExportString(string value, sbyte* stringDestination, int maxLength)
     {
-        if (string.IsNullOrEmpty(@string))
+        if (string.IsNullOrEmpty(value))
         {
             return;
         }
         try
         {
-            if (@string.Length >= maxLength)
+            if (value.Length >= maxLength)
             {
-                @string = @string.Substring(0, maxLength - 1);
+                value = value.Substring(0, maxLength - 1);
             }
-            IntPtr importStringNative = Marshal.StringToHGlobalAnsi(@string);
+            IntPtr importStringNative = Marshal.StringToHGlobalAnsi(value);
             try
             {
                 sbyte* dest = stringDestination;
                 while (*dest != 0)
                 {
-                    dest = (dest + 1);
+                    dest++;
                 }
-                int destSize = (int)(dest - stringDestination);
-                strcpy_s(stringDestination, (uint)destSize, (sbyte*)(void*)importStringNative);
+                strcpy_s(stringDestination, (uint)(dest - stringDestination), (sbyte*)importStringNative);
             }
             finally
             {
