@@ -197,8 +197,7 @@ internal class Module1
             {
                 return 3;
             }
-            var notImplementedException = Globals.lastException as NotImplementedException;
-            if (notImplementedException != null)
+            if (Globals.lastException is NotImplementedException)
             {
                 ExportString("Operacja nie jest obsługiwana", message);
             }
@@ -266,8 +265,7 @@ internal class Module1
             {
                 return 3;
             }
-            var int32 = (int)((HttpWebResponse)Globals.lastWebException.Response).StatusCode;
-            *statusCode = int32;
+            *statusCode = (int)((HttpWebResponse)Globals.lastWebException.Response).StatusCode;
             return 0;
         }
         catch (Exception)
@@ -1036,9 +1034,8 @@ internal class Module1
             string string2 = new string(remarks);
             string string3 = new string(code);
             string string4 = new string(subCode);
-            decimal value2 = value / (decimal)multiplier;
             string string5 = new string(filePath);
-            Globals.Instance.PostLedgerResult(year, month, @string, string2, string3, string4, value2, string5);
+            Globals.Instance.PostLedgerResult(year, month, @string, string2, string3, string4, value / (decimal)multiplier, string5);
             return 0;
         }
         catch (WebException ex)
@@ -1562,16 +1559,7 @@ internal class Module1
         try
         {
             string @string = new string(hash);
-            byte b;
-            if (release == 0)
-            {
-                b = 0;
-            }
-            else
-            {
-                b = 1;
-            }
-            bool flag = Globals.Instance.CompanyArchiveCheckin(@string, b != 0);
+            bool flag = Globals.Instance.CompanyArchiveCheckin(@string, release != 0);
             if (!flag)
             {
                 return 7;
