@@ -319,8 +319,7 @@ internal class Module1
             string string2 = new string(key);
             string string3 = new string(nip);
             string string4 = new string(signature);
-            bool flag = Globals.Instance.LoginWithDataSharingKey((WeldeRia.MK.Portal.Environment)environment, @string, string2, string3, string4);
-            if (!flag)
+            if (!Globals.Instance.LoginWithDataSharingKey((WeldeRia.MK.Portal.Environment)environment, @string, string2, string3, string4))
             {
                 *result = 0;
                 return 0;
@@ -381,8 +380,7 @@ internal class Module1
             Globals.Instance = new WeldeRia.MK.Portal.PortalApi();
             string @string = new string(nip);
             string string2 = new string(signature);
-            bool flag = Globals.Instance.LoginWithLicence((WeldeRia.MK.Portal.Environment)environment, @string, string2);
-            if (!flag)
+            if (!Globals.Instance.LoginWithLicence((WeldeRia.MK.Portal.Environment)environment, @string, string2))
             {
                 *result = 0;
                 return 0;
@@ -443,8 +441,7 @@ internal class Module1
             Globals.Instance = new WeldeRia.MK.Portal.PortalApi();
             string @string = new string(userName);
             string string2 = new string(password);
-            bool flag = Globals.Instance.LoginWithUserName((WeldeRia.MK.Portal.Environment)environment, @string, string2);
-            if (!flag)
+            if (!Globals.Instance.LoginWithUserName((WeldeRia.MK.Portal.Environment)environment, @string, string2))
             {
                 *result = 0;
                 return 0;
@@ -493,8 +490,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            bool flag = Globals.Instance.Logout();
-            if (!flag)
+            if (!Globals.Instance.Logout())
             {
                 *result = 0;
                 return 0;
@@ -952,8 +948,7 @@ internal class Module1
         {
             string @string = new string(uid);
             string string2 = new string(content);
-            bool flag = Globals.Instance.PatchDocument(@string, string2);
-            if (!flag)
+            if (!Globals.Instance.PatchDocument(@string, string2))
             {
                 return 3;
             }
@@ -1128,8 +1123,7 @@ internal class Module1
         try
         {
             string @string = new string(content);
-            bool flag = Globals.Instance.PatchCompanySetting(year, @string);
-            if (!flag)
+            if (!Globals.Instance.PatchCompanySetting(year, @string))
             {
                 return 3;
             }
@@ -1180,8 +1174,7 @@ internal class Module1
         try
         {
             string @string = new string(content);
-            bool flag = Globals.Instance.PatchNaturalPerson(year, @string);
-            if (!flag)
+            if (!Globals.Instance.PatchNaturalPerson(year, @string))
             {
                 return 3;
             }
@@ -1232,8 +1225,7 @@ internal class Module1
         try
         {
             string @string = new string(content);
-            bool flag = Globals.Instance.PatchNaturalPersonSocialInsurance(year, @string);
-            if (!flag)
+            if (!Globals.Instance.PatchNaturalPersonSocialInsurance(year, @string))
             {
                 return 3;
             }
@@ -1331,8 +1323,7 @@ internal class Module1
         try
         {
             string @string = new string(content);
-            bool flag = Globals.Instance.AddLedgerAccount(year, @string);
-            if (!flag)
+            if (!Globals.Instance.AddLedgerAccount(year, @string))
             {
                 return 3;
             }
@@ -1386,8 +1377,7 @@ internal class Module1
         try
         {
             string @string = new string(content);
-            bool flag = Globals.Instance.PatchLedgerAccount(year, number, @string);
-            if (!flag)
+            if (!Globals.Instance.PatchLedgerAccount(year, number, @string))
             {
                 return 3;
             }
@@ -1437,8 +1427,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            bool flag = Globals.Instance.DeleteLedgerAccount(year, number);
-            if (!flag)
+            if (!Globals.Instance.DeleteLedgerAccount(year, number))
             {
                 return 3;
             }
@@ -1559,8 +1548,7 @@ internal class Module1
         try
         {
             string @string = new string(hash);
-            bool flag = Globals.Instance.CompanyArchiveCheckin(@string, release != 0);
-            if (!flag)
+            if (!Globals.Instance.CompanyArchiveCheckin(@string, release != 0))
             {
                 return 7;
             }
@@ -1616,8 +1604,7 @@ internal class Module1
             string @string = new string(fileName);
             string string2 = new string(email);
             string string3 = new string(phone);
-            bool flag = Globals.Instance.AddBackupArchive(@string, string2, string3);
-            if (!flag)
+            if (!Globals.Instance.AddBackupArchive(@string, string2, string3))
             {
                 return 7;
             }
