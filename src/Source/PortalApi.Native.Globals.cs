@@ -315,11 +315,12 @@ internal class Module1
         try
         {
             Globals.Instance = new WeldeRia.MK.Portal.PortalApi();
-            string @string = new string(companyNip);
-            string string2 = new string(key);
-            string string3 = new string(nip);
-            string string4 = new string(signature);
-            if (!Globals.Instance.LoginWithDataSharingKey((WeldeRia.MK.Portal.Environment)environment, @string, string2, string3, string4))
+            if (!Globals.Instance.LoginWithDataSharingKey(
+                (WeldeRia.MK.Portal.Environment)environment,
+                new string(companyNip),
+                new string(key),
+                new string(nip),
+                new string(signature)))
             {
                 *result = 0;
                 return 0;
@@ -378,9 +379,10 @@ internal class Module1
         try
         {
             Globals.Instance = new WeldeRia.MK.Portal.PortalApi();
-            string @string = new string(nip);
-            string string2 = new string(signature);
-            if (!Globals.Instance.LoginWithLicence((WeldeRia.MK.Portal.Environment)environment, @string, string2))
+            if (!Globals.Instance.LoginWithLicence(
+                (WeldeRia.MK.Portal.Environment)environment,
+                new string(nip),
+                new string(signature)))
             {
                 *result = 0;
                 return 0;
@@ -439,9 +441,10 @@ internal class Module1
         try
         {
             Globals.Instance = new WeldeRia.MK.Portal.PortalApi();
-            string @string = new string(userName);
-            string string2 = new string(password);
-            if (!Globals.Instance.LoginWithUserName((WeldeRia.MK.Portal.Environment)environment, @string, string2))
+            if (!Globals.Instance.LoginWithUserName(
+                (WeldeRia.MK.Portal.Environment)environment,
+                new string(userName),
+                new string(password)))
             {
                 *result = 0;
                 return 0;
@@ -545,10 +548,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(uid);
-            string string2 = new string(fileName);
-            string string3 = new string(hash);
-            Globals.Instance.AddLedgerEntriesBinaryData(@string, string2, string3);
+            Globals.Instance.AddLedgerEntriesBinaryData(new string(uid), new string(fileName), new string(hash));
             return 0;
         }
         catch (WebException ex)
@@ -594,9 +594,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(fileName);
-            string string2 = new string(hash);
-            Globals.Instance.GetBinaryData(@string, string2);
+            Globals.Instance.GetBinaryData(new string(fileName), new string(hash));
             return 0;
         }
         catch (WebException ex)
@@ -642,8 +640,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(fileName);
-            var result = Globals.Instance.PostBinaryData(@string);
+            var result = Globals.Instance.PostBinaryData(new string(fileName));
             ExportString(result, hash);
             return 0;
         }
@@ -690,9 +687,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(fileName);
-            string string2 = new string(uid);
-            Globals.Instance.GetLedgerEntry(@string, string2);
+            Globals.Instance.GetLedgerEntry(new string(fileName), new string(uid));
             return 0;
         }
         catch (WebException ex)
@@ -741,10 +736,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(fileName);
-            string string2 = new string(from);
-            string string3 = new string(to);
-            Globals.Instance.GetLedgerEntries(@string, string2, string3);
+            Globals.Instance.GetLedgerEntries(new string(fileName), new string(from), new string(to));
             return 0;
         }
         catch (WebException ex)
@@ -790,10 +782,8 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(uid);
-            string string2 = new string(content);
             bool isRemoved = false;
-            if (!Globals.Instance.PatchLedgerEntry(@string, string2, ref isRemoved))
+            if (!Globals.Instance.PatchLedgerEntry(new string(uid), new string(content), ref isRemoved))
             {
                 return 3;
             }
@@ -846,9 +836,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(uid);
-            string string2 = new string(fileName);
-            Globals.Instance.PutLedgerEntryBinaryData(@string, string2);
+            Globals.Instance.PutLedgerEntryBinaryData(new string(uid), new string(fileName));
             return 0;
         }
         catch (WebException ex)
@@ -897,10 +885,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(fileName);
-            string string2 = new string(from);
-            string string3 = new string(to);
-            Globals.Instance.GetDocuments(@string, string2, string3);
+            Globals.Instance.GetDocuments(new string(fileName), new string(from), new string(to));
             return 0;
         }
         catch (WebException ex)
@@ -946,9 +931,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(uid);
-            string string2 = new string(content);
-            if (!Globals.Instance.PatchDocument(@string, string2))
+            if (!Globals.Instance.PatchDocument(new string(uid), new string(content)))
             {
                 return 3;
             }
@@ -1025,12 +1008,15 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(name);
-            string string2 = new string(remarks);
-            string string3 = new string(code);
-            string string4 = new string(subCode);
-            string string5 = new string(filePath);
-            Globals.Instance.PostLedgerResult(year, month, @string, string2, string3, string4, value / (decimal)multiplier, string5);
+            Globals.Instance.PostLedgerResult(
+                year,
+                month,
+                new string(name),
+                new string(remarks),
+                new string(code),
+                new string(subCode),
+                value / (decimal)multiplier,
+                new string(filePath));
             return 0;
         }
         catch (WebException ex)
@@ -1122,8 +1108,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(content);
-            if (!Globals.Instance.PatchCompanySetting(year, @string))
+            if (!Globals.Instance.PatchCompanySetting(year, new string(content)))
             {
                 return 3;
             }
@@ -1173,8 +1158,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(content);
-            if (!Globals.Instance.PatchNaturalPerson(year, @string))
+            if (!Globals.Instance.PatchNaturalPerson(year, new string(content)))
             {
                 return 3;
             }
@@ -1224,8 +1208,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(content);
-            if (!Globals.Instance.PatchNaturalPersonSocialInsurance(year, @string))
+            if (!Globals.Instance.PatchNaturalPersonSocialInsurance(year, new string(content)))
             {
                 return 3;
             }
@@ -1275,8 +1258,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(fileName);
-            Globals.Instance.GetLedgerAccounts(year, @string);
+            Globals.Instance.GetLedgerAccounts(year, new string(fileName));
             return 0;
         }
         catch (WebException ex)
@@ -1322,8 +1304,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(content);
-            if (!Globals.Instance.AddLedgerAccount(year, @string))
+            if (!Globals.Instance.AddLedgerAccount(year, new string(content)))
             {
                 return 3;
             }
@@ -1376,8 +1357,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(content);
-            if (!Globals.Instance.PatchLedgerAccount(year, number, @string))
+            if (!Globals.Instance.PatchLedgerAccount(year, number, new string(content)))
             {
                 return 3;
             }
@@ -1474,8 +1454,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(fileName);
-            WeldeRia.MK.Portal.CheckoutResult checkoutResult = Globals.Instance.CompanyArchiveCheckout(@string);
+            WeldeRia.MK.Portal.CheckoutResult checkoutResult = Globals.Instance.CompanyArchiveCheckout(new string(fileName));
             switch (checkoutResult)
             {
                 case WeldeRia.MK.Portal.CheckoutResult.Success:
@@ -1547,8 +1526,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(hash);
-            if (!Globals.Instance.CompanyArchiveCheckin(@string, release != 0))
+            if (!Globals.Instance.CompanyArchiveCheckin(new string(hash), release != 0))
             {
                 return 7;
             }
@@ -1601,10 +1579,7 @@ internal class Module1
         Globals.lastWebException = null;
         try
         {
-            string @string = new string(fileName);
-            string string2 = new string(email);
-            string string3 = new string(phone);
-            if (!Globals.Instance.AddBackupArchive(@string, string2, string3))
+            if (!Globals.Instance.AddBackupArchive(new string(fileName), new string(email), new string(phone)))
             {
                 return 7;
             }
